@@ -3,7 +3,6 @@
 using System;
 using TwinCAT;
 using TwinCAT.Ads;
-using TwinCAT.Ads.TypeSystem;
 
 #endregion
 

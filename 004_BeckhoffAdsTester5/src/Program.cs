@@ -44,9 +44,7 @@ namespace BeckhoffAdsTester5
                 PrimitiveTypeMarshaler.Default.Unmarshal(buff.AsSpan(0, DateBase.MarshalSize), out date);
                 var time2 = date.Date;
                 Console.WriteLine("日期为：{0}", date);
-                // The literal 2001 is marshalled as a raw integer, so the date variable receives
-                // that raw value rather than the date just read.
-                PrimitiveTypeMarshaler.Default.Marshal(2001, newBuff.AsSpan());
+                PrimitiveTypeMarshaler.Default.Marshal(time2, newBuff.AsSpan());
                 client.Write(dateHnd, newBuff.AsMemory(0, DateBase.MarshalSize));
             }
             finally
