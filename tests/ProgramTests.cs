@@ -54,6 +54,7 @@ namespace Tests
             Assert.Equal(state, (AdsState)plc.AdsState);
             Assert.Equal(3, plc.DeviceState);
             Assert.Contains("读取到的变量值为：11", output);
+            Assert.True(plc.HandlesReleased);
         }
 
         [Fact]
@@ -63,6 +64,8 @@ namespace Tests
             Assert.Contains("i_value为：21", output);
             Assert.Contains($"f_value为：{2.5}", output);
             Assert.Contains("b_value为：True", output);
+            variables.Remove("MAIN.b_value");
+            Assert.Equal("ADS error 0x710", Assert.Throws<TargetInvocationException>(() => Run("BeckhoffAdsTester3")).InnerException.Message);
         }
 
         [Fact]
@@ -72,6 +75,9 @@ namespace Tests
             Assert.Equal(PlcString("Hello TwinCAT"), variables["MAIN.s_valuewritten"]);
             variables["MAIN.s_value"] = new byte[10];
             Assert.Contains("ADS error 0x705", Run("BeckhoffAdsTester4"));
+            variables.Remove("MAIN.s_valuewritten");
+            Assert.Contains("ADS error 0x710", Run("BeckhoffAdsTester4"));
+            Assert.True(plc.HandlesReleased);
         }
 
         [Fact]
@@ -82,6 +88,8 @@ namespace Tests
             Assert.Contains("日期为：D#2023-12-31", output);
             Assert.Contains("MAIN.t_value <- CA-08-00-00", output);
             Assert.Contains("MAIN.d_value <- 00-AF-90-65", output);
+            variables.Remove("MAIN.d_value");
+            Assert.Equal("ADS error 0x710", Assert.Throws<TargetInvocationException>(() => Run("BeckhoffAdsTester5")).InnerException.Message);
         }
     }
 }

@@ -78,7 +78,11 @@ namespace BeckhoffAdsTester2
 
             finally
             {
-                // Runs on both success and failure, so the connection is always released.
+                // Runs on both success and failure, so the handle and connection are always released.
+                if (MainMachineRunHandle != 0)
+                {
+                    client.DeleteVariableHandle(MainMachineRunHandle);
+                }
                 client.Dispose();
             }
         }

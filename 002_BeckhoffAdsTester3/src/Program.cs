@@ -53,11 +53,18 @@ namespace BeckhoffAdsTester3
             finally
             {
                 // 销毁PLC变量
-                client.DeleteVariableHandle(hanIValue);
-                client.DeleteVariableHandle(hanFValue);
-                client.DeleteVariableHandle(hanBValue);
-                // Only this handle is checked for 0 before deletion; the other three are deleted
-                // unconditionally.
+                if (hanIValue != 0)
+                {
+                    client.DeleteVariableHandle(hanIValue);
+                }
+                if (hanFValue != 0)
+                {
+                    client.DeleteVariableHandle(hanFValue);
+                }
+                if (hanBValue != 0)
+                {
+                    client.DeleteVariableHandle(hanBValue);
+                }
                 if (hanIValuewritten != 0)
                 {
                     client.DeleteVariableHandle(hanIValuewritten);

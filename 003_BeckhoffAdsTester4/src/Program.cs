@@ -14,11 +14,13 @@ namespace BeckhoffAdsTester4
             // Port 851 is the ADS port of the first TwinCAT 3 PLC runtime.
             adsClient.Connect(AmsNetId.Local,  851);//可以根据远端设备的ams net id连接通信
 
-            uint handle1 = adsClient.CreateVariableHandle("MAIN.s_value");
-            uint handle2 = adsClient.CreateVariableHandle("MAIN.s_valuewritten");
+            uint handle1 = 0;
+            uint handle2 = 0;
             
             try
             {
+                handle1 = adsClient.CreateVariableHandle("MAIN.s_value");
+                handle2 = adsClient.CreateVariableHandle("MAIN.s_valuewritten");
                 // Only up to 80 bytes of the variable are read, and the same size is written back.
                 int maxSize = 80;
                 byte[] buffer = new byte[maxSize];
@@ -51,9 +53,15 @@ namespace BeckhoffAdsTester4
             }
             finally
             {
-                // Runs even after an error, so both handles are released.
-                adsClient.DeleteVariableHandle(handle1);
-                adsClient.DeleteVariableHandle(handle2);
+                // Runs even after an error, so the handles created are released.
+                if (handle1 != 0)
+                {
+                    adsClient.DeleteVariableHandle(handle1);
+                }
+                if (handle2 != 0)
+                {
+                    adsClient.DeleteVariableHandle(handle2);
+                }
             }
             
 

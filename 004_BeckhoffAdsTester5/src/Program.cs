@@ -49,8 +49,14 @@ namespace BeckhoffAdsTester5
             }
             finally
             {
-                client.DeleteVariableHandle(timeHnd);
-                client.DeleteVariableHandle(dateHnd);
+                if (timeHnd != 0)
+                {
+                    client.DeleteVariableHandle(timeHnd);
+                }
+                if (dateHnd != 0)
+                {
+                    client.DeleteVariableHandle(dateHnd);
+                }
             }
         }
     }

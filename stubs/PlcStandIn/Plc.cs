@@ -12,9 +12,10 @@ namespace PlcStandIn
 {
     public class Plc(Dictionary<string, byte[]> variables)
     {
-        readonly List<string> names = variables.Keys.ToList();
+        readonly List<string> handles = [];
         public ushort AdsState;
         public ushort DeviceState;
+        public bool HandlesReleased => handles.All(name => name == null);
 
         static void Main(string[] args)
         {
@@ -102,23 +103,25 @@ namespace PlcStandIn
             int length = request.ReadInt32();
             if (group == 0xF003)
             {
-                int position = names.IndexOf(Encoding.Latin1.GetString(request.ReadBytes(request.ReadInt32())));
-                if (position < 0)
+                string symbol = Encoding.Latin1.GetString(request.ReadBytes(request.ReadInt32()));
+                if (!variables.ContainsKey(symbol))
                 {
                     return 0x710;
                 }
+                handles.Add(symbol);
                 reply.Write(4);
-                reply.Write(position + 1);
+                reply.Write(handles.Count);
                 return 0;
             }
             uint handle = group == 0xF006 ? request.ReadUInt32() : offset;
-            string name = names.ElementAtOrDefault((int)handle - 1);
+            string name = handles.ElementAtOrDefault((int)handle - 1);
             if (name == null)
             {
-                return 0x710;
+                return 0x703;
             }
             if (group == 0xF006)
             {
+                handles[(int)handle - 1] = null;
                 return 0;
             }
             byte[] value = variables[name];
