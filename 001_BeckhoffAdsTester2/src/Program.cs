@@ -13,7 +13,6 @@ namespace BeckhoffAdsTester2
             AdsClient client = new AdsClient();
             uint MainMachineRunHandle = 0;
             uint RunLightVent = 0;
-            uint debug_value = 42;
             
             try
             {

@@ -33,8 +33,6 @@ namespace BeckhoffAdsTester3
                 double fvalue = 0;
                 bool bvalue;
 
-                uint ivalue_written = 42;
-
                 // 创建PLC变量
                 hanIValue = client.CreateVariableHandle("MAIN.i_value");
                 hanFValue = client.CreateVariableHandle("MAIN.f_value");
