@@ -42,9 +42,9 @@ namespace BeckhoffAdsTester5
                 client.Read(dateHnd, buff.AsMemory(0, DateBase.MarshalSize));
                 DATE date = null;
                 PrimitiveTypeMarshaler.Default.Unmarshal(buff.AsSpan(0, DateBase.MarshalSize), out date);
-                var time2 = date.Date;
+                var v2 = date.Date;
                 Console.WriteLine("日期为：{0}", date);
-                PrimitiveTypeMarshaler.Default.Marshal(time2, newBuff.AsSpan());
+                PrimitiveTypeMarshaler.Default.Marshal(v2, newBuff.AsSpan());
                 client.Write(dateHnd, newBuff.AsMemory(0, DateBase.MarshalSize));
             }
             finally
